@@ -1,0 +1,8 @@
+namespace LanvaVex
+{
+    public class IndexFile
+    {
+        public string FileName;
+        public string MD5;
+    }
+}
