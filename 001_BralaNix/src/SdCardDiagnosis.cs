@@ -11,8 +11,8 @@ namespace BralaNix
     /// </summary>
     class SdCardDiagnosis : SdCardContent
     {
-        public static string file_dbdia = "DIA\\{0}\\dbdia.hex";
-        public static string file_dlstr_dir = "DIA\\{0}";
+        public static string file_dbdia = "DIA/{0}/dbdia.hex";
+        public static string file_dlstr_dir = "DIA/{0}";
 
         public enum EnvironmentNumber : int
         {
