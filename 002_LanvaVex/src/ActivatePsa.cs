@@ -34,11 +34,11 @@ namespace LanvaVex
                         }
                         if (ok)
                         {
-                            Logger.Write("GetPSACodeThread:SD Write failed");
                             onSuccess(Lang.GetLangString("IDS_OPERATIONOK"));
                         }
                         else
                         {
+                            Logger.Write("GetPSACodeThread:SD Write failed");
                             onFailure(Lang.GetLangString("IDS_CANTSAVE"));
                         }
                     }

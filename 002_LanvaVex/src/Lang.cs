@@ -19,6 +19,9 @@ namespace LanvaVex
 
         public static void ChangeLanguage(string langselected)
         {
+            LanvaVex.Properties.Settings.Default.Lang = langselected;
+            LanvaVex.Properties.Settings.Default.Save();
+            SetLang(langselected);
         }
         public static List<string> GetSupportedLangs()
         {

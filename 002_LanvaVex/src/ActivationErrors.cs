@@ -1,0 +1,10 @@
+namespace LanvaVex
+{
+    public enum ActivationErrors
+    {
+        OK,
+        CONNECTION,
+        WRONGPOSTALCODE,
+        GENERIC
+    }
+}

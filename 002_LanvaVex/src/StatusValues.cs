@@ -1,0 +1,10 @@
+namespace LanvaVex
+{
+    public enum StatusValues
+    {
+        NONE,
+        RUNNING,
+        OK,
+        ERROR
+    }
+}
