@@ -71,10 +71,14 @@ namespace FtpLib
 
         public bool DownloadFile(string remoteFile, string localFile)
         {
+            // The size comes from the listing (Unix format: fifth field): SIZE is refused in
+            // ASCII mode, the mode FtpWebRequest leaves the control connection in.
             long size;
-            using (FtpWebResponse response = Request(remoteFile, WebRequestMethods.Ftp.GetFileSize))
+            using (FtpWebResponse response = Request(remoteFile, WebRequestMethods.Ftp.ListDirectoryDetails))
+            using (StreamReader listing = new StreamReader(response.GetResponseStream()))
             {
-                size = response.ContentLength;
+                string[] fields = listing.ReadToEnd().Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                long.TryParse(fields.Length > 4 ? fields[4] : "", out size);
             }
             using (FtpWebResponse response = Request(remoteFile, WebRequestMethods.Ftp.DownloadFile))
             using (Stream input = response.GetResponseStream())
