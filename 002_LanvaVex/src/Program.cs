@@ -10,7 +10,7 @@ namespace LanvaVex
         {
             Lang.Init();
             Application.EnableVisualStyles();
-            Application.Run(new Form());
+            Application.Run(new MainForm());
         }
     }
 }
