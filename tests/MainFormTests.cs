@@ -1,6 +1,5 @@
-using System;
+using System.IO;
 using System.Threading;
-using System.Windows.Forms;
 using BralaNix;
 using LanvaVex;
 using LanvaVex.Config;
@@ -14,43 +13,41 @@ namespace Tests
         public void SearchMarksOlderRowAndUpdateInstallsIt()
         {
             Card card = new Card().Firmware("fw.bin", "fw", 2, 1, 5, 7).DbAce2(42);
-            Lang.Init();
-            Lang.SetLang("en-GB");
-            MainForm form = null;
-            var shown = new ManualResetEvent(false);
-            var ui = new Thread(() =>
+            MainForm form = Ui.Run(() =>
             {
-                form = new MainForm();
-                form.Shown += (s, e) => shown.Set();
-                Application.Run(form);
+                Lang.Init();
+                Lang.SetLang("en-GB");
+                var window = new MainForm();
+                window.Show();
+                window._Serial.Text = "S/N 100001";
+                window._SDPath.Text = card.Root;
+                window._Search.PerformClick();
+                return window;
             });
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
-            shown.WaitOne();
-            Func<Func<object>, object> on = f => form.Invoke(f);
+            WaitIdle(form);
+            Ui.Run(() =>
+            {
+                Assert.Equal("42", form._Rows[UpdateType.DBACE].CurrentVersion.Text);
+                Assert.Equal("43", form._Rows[UpdateType.DBACE].UpdateVersion.Text);
+                Assert.NotNull(form._Rows[UpdateType.DBACE].Status.Image);
+                Assert.Equal("2.1.5", form._Rows[UpdateType.FW].UpdateVersion.Text);
+                Assert.Null(form._Rows[UpdateType.FW].Status.Image);
+                Assert.False(form._Rows[UpdateType.FWACIRGA].Title.Visible);
+                Assert.Equal("Card languages:  - next diagnosis languages: it;de", form._StatusLine.Text);
+                form._Update.PerformClick();
+                return 0;
+            });
+            WaitIdle(form);
 
-            on(() => { form._Serial.Text = "S/N 100001"; form._SDPath.Text = card.Root; form._Search.PerformClick(); return null; });
-            WaitIdle(form, on);
-            Assert.Equal("42", on(() => form._Rows[UpdateType.DBACE].CurrentVersion.Text));
-            Assert.Equal("43", on(() => form._Rows[UpdateType.DBACE].UpdateVersion.Text));
-            Assert.NotNull(on(() => form._Rows[UpdateType.DBACE].Status.Image));
-            Assert.Equal("2.1.5", on(() => form._Rows[UpdateType.FW].UpdateVersion.Text));
-            Assert.Null(on(() => form._Rows[UpdateType.FW].Status.Image));
-            Assert.False((bool)on(() => form._Rows[UpdateType.FWACIRGA].Title.Visible));
-            Assert.Equal("Card languages:  - next diagnosis languages: it;de", on(() => form._StatusLine.Text));
-
-            on(() => { form._Update.PerformClick(); return null; });
-            WaitIdle(form, on);
-            Assert.Equal(Lang.GetLangString("IDS_NOCODE"), on(() => form._StatusLine.Text));
+            Assert.Equal(Lang.GetLangString("IDS_NOCODE"), Ui.Run(() => form._StatusLine.Text));
             Assert.Equal("43", new SdCardManager(card.Root).Content["DBACE"].VersionStr);
-            Assert.True(System.IO.File.Exists(card.Root + "/DRANOVEX581003.dat"));
-            on(() => { form.Close(); return null; });
+            Assert.True(File.Exists(Path.Combine(card.Root, "DRANOVEX581003.dat")));
+            Ui.Run(() => { form.Close(); return 0; });
         }
 
-        private static void WaitIdle(MainForm form, Func<Func<object>, object> on)
+        private static void WaitIdle(MainForm form)
         {
-            Thread.Sleep(200);
-            for (int i = 0; i < 300 && !(bool)on(() => form._Search.Enabled); i++) Thread.Sleep(100);
+            for (int i = 0; i < 300 && !Ui.Run(() => form._Search.Enabled); i++) Thread.Sleep(100);
         }
     }
 }

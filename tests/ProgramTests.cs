@@ -103,21 +103,25 @@ namespace Tests
         [Fact]
         public void RowsTakeTitlesVisibilityAndStatus()
         {
-            Lang.Init();
-            Lang.SetLang("en-GB");
-            var table = new UpdateTablehelper();
-            var row = new UpdateTableRow { ID = UpdateType.FWACIRGA, Title = new Label(), CurrentVersion = new Label(), UpdateVersion = new Label(), Status = new PictureBox() };
-            table.AddRow(row);
-            Assert.Equal("Refrigerant identifier", row.Title.Text);
+            Ui.Run(() =>
+            {
+                Lang.Init();
+                Lang.SetLang("en-GB");
+                var table = new UpdateTablehelper();
+                var row = new UpdateTableRow { ID = UpdateType.FWACIRGA, Title = new Label(), CurrentVersion = new Label(), UpdateVersion = new Label(), Status = new PictureBox() };
+                table.AddRow(row);
+                Assert.Equal("Refrigerant identifier", row.Title.Text);
 
-            table.ShowRow(UpdateType.FWACIRGA, false);
-            Assert.False(row.Status.Visible);
-            table.SetStatus(UpdateType.FWACIRGA, SystemIcons.Error.ToBitmap());
-            Assert.NotNull(row.Status.Image);
+                table.ShowRow(UpdateType.FWACIRGA, false);
+                Assert.False(row.Status.Visible);
+                table.SetStatus(UpdateType.FWACIRGA, SystemIcons.Error.ToBitmap());
+                Assert.NotNull(row.Status.Image);
 
-            Lang.SetLang("it-IT");
-            table.RefreshRowsLabels();
-            Assert.Equal("Identificatore refrigerante", row.Title.Text);
+                Lang.SetLang("it-IT");
+                table.RefreshRowsLabels();
+                Assert.Equal("Identificatore refrigerante", row.Title.Text);
+                return 0;
+            });
         }
     }
 }
