@@ -37,6 +37,9 @@ namespace Tests
             Assert.Equal("!!__KONSERIE__!!", UpdateSearcher.GetCC("999", UpdateType.FW));
             Assert.Equal("", UpdateSearcher.GetCC("100001", UpdateType.FW));
             Assert.Equal(3, UpdateSearcher.IsKonfortEnabled("100001", "1"));
+            string code = "";
+            Assert.Equal(ActivationErrors.GENERIC, UpdateSearcher.GetPAkonfort("100001", "C", "1", true, ref code, "20100", "IT"));
+            Assert.Equal("", code);
         }
 
         [Fact]
