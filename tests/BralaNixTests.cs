@@ -59,6 +59,7 @@ namespace Tests
         [InlineData("DIA_CAR", "3.1.3.9", "3.1.4.2", "3.1.4.3")]
         [InlineData("ACIRGA", "1.3", "1.4", "2.0")]
         [InlineData("CANBUSFW", "4.3.1.9", "4.3.2.0", "4.3.2.1")]
+        [InlineData("CANBUSFW", "4.3.1", "4.3.2", "4.3.3")]
         public void CompareVersionWithString(string type, string older, string same, string newer)
         {
             var content = new SdCardManager(Card.Full().Root).Content[type];

@@ -35,8 +35,7 @@ namespace BralaNix
             {
                 if (version_readed)
                 {
-                    // The debug part is hidden when zero, so the text form can have three parts
-                    // while the constructor needs four.
+                    // The debug part is hidden when zero, so the text form can have three parts.
                     if (version_debug == 0)
                     {
                         return String.Format("{0}.{1}.{2}", version_major, version_minor, version_build);
@@ -69,13 +68,12 @@ namespace BralaNix
             : base(SdCardContent.sd_content_canbusfw, sd_root)
         {
             string[] ver_str = version_str.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
-            // All four parts are required; a three-part string such as VersionStr with no debug
-            // part leaves the instance unread and all zeros.
-            if (ver_str.Length >= 4
+            // The debug part may be missing, as in VersionStr when it is zero.
+            if (ver_str.Length >= 3
                 && UInt32.TryParse(ver_str[0], out version_major)
                 && UInt32.TryParse(ver_str[1], out version_minor)
                 && UInt32.TryParse(ver_str[2], out version_build)
-                && UInt32.TryParse(ver_str[3], out version_debug))
+                && (ver_str.Length == 3 || UInt32.TryParse(ver_str[3], out version_debug)))
             {
                 version_readed = true;
             }

@@ -130,6 +130,7 @@ namespace BralaNix
         public override bool Read()
         {
             this.version_readed = false;
+            this.languages.Clear();
             ReadInfo(this.SdRoot);
             return version_readed;
         }
