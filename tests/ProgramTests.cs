@@ -58,6 +58,10 @@ namespace Tests
             File.WriteAllText(file, "abc");
             Assert.True(Util.CheckFileMD5(file, "900150983CD24FB0D6963F7D28E17F72"));
             Assert.False(Util.CheckFileMD5(file, "00000000000000000000000000000000"));
+            using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Util.GetMD5FromFile(file));
+            }
 
             string zipName = Path.Combine(dir, "p.zip");
             using (var zip = new ZipFile())
@@ -70,10 +74,32 @@ namespace Tests
             Assert.True(Util.Unzip2(zipName, Path.Combine(dir, "u2")));
             Assert.Equal("x", File.ReadAllText(Path.Combine(dir, "u1/DIA/CAR/x.res")));
             Assert.False(Util.Unzip2(file, Path.Combine(dir, "u3")));
+            using (var zip = new ZipFile())
+            {
+                zip.AddEntry("x.txt", "x").FileName = "../x.txt";
+                zip.Save(zipName);
+            }
+            Assert.False(Util.Unzip2(zipName, Path.Combine(dir, "u4")));
+            Assert.False(Util.Unzip(zipName, Path.Combine(dir, "u5")));
+            Assert.False(File.Exists(Path.Combine(dir, "x.txt")));
 
             Util.copyDirectory(Path.Combine(dir, "u2"), Path.Combine(dir, "copy"));
             Assert.Equal("x", File.ReadAllText(Path.Combine(dir, "copy/DIA/CAR/x.res")));
             Assert.Equal("f", File.ReadAllText(Path.Combine(dir, "copy/fw.bin")));
+        }
+    }
+
+    public class XmlManagerTests
+    {
+        [Fact]
+        public void ValueGoesToTheNodeJustAdded()
+        {
+            var xml = new XmlManager();
+            xml.CreateXml();
+            xml.AddtoXml("/root", "Colore", "301");
+            xml.AddtoXml("/root", "Colore", "302");
+            Assert.Equal("301", xml.LoadFromXml("/root/Colore", 0));
+            Assert.Equal("302", xml.LoadFromXml("/root/Colore", 1));
         }
     }
 

@@ -296,6 +296,7 @@ namespace LanvaVex
                 catch (Exception ex)
                 {
                     Logger.Write(ex, string.Format("Failed to analize xml for Type: {0}", type));
+                    s_WSValues[type] = new webserviceResults();
                 }
             }
 

@@ -19,7 +19,7 @@ namespace LanvaVex
         /// <returns>la stringa md5</returns>
         public static string GetMD5FromFile(string fileName)
         {
-            FileStream file1 = new FileStream(fileName, FileMode.Open);
+            FileStream file1 = new FileStream(fileName, FileMode.Open, FileAccess.Read);
             MD5CryptoServiceProvider md5CSP = new MD5CryptoServiceProvider();
             byte[] retVal = md5CSP.ComputeHash(file1);
             file1.Close();
@@ -72,10 +72,12 @@ namespace LanvaVex
 
             try
             {
+                string root = Path.GetFullPath(DestDir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 using (ZipFile zip = ZipFile.Read(filename))
                 {
                     foreach (ZipEntry e in zip)
                     {
+                        if (!Path.GetFullPath(Path.Combine(root, e.FileName)).StartsWith(root)) return false;
                         e.Extract(DestDir, ExtractExistingFileAction.OverwriteSilently);
                     }
                 }

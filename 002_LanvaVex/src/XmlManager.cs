@@ -63,11 +63,12 @@ namespace LanvaVex
             XmlElement root = m_xmlDoc.DocumentElement;
             string[] nodelist = new_node.Split('/');
             string curNode = "";
+            XmlElement elem = null;
             foreach (string n in nodelist)
             {
                 if (n != "")
                 {
-                    XmlElement elem = m_xmlDoc.CreateElement(n);
+                    elem = m_xmlDoc.CreateElement(n);
                     root.SelectSingleNode(basepath + curNode).AppendChild(elem);
                     curNode = curNode + "/" + n;
                 }
@@ -77,13 +78,14 @@ namespace LanvaVex
             {
                 XmlText text1 = m_xmlDoc.CreateTextNode(new_node);
                 text1.Value = value;
-                root.SelectSingleNode(basepath + "/" + new_node).AppendChild(text1);
+                elem.AppendChild(text1);
             }
         }
 
         public string GetSubXml(string node, string Attribute, string AttributeValue)
         {
-            string xpath = string.Format("{0}[@{1}='{2}']", node, Attribute, AttributeValue);
+            string quote = AttributeValue.Contains("'") ? "\"" : "'";
+            string xpath = string.Format("{0}[@{1}={3}{2}{3}]", node, Attribute, AttributeValue, quote);
             XmlNode retval = m_xmlDoc.SelectSingleNode(xpath);
 
             if (retval == null)
