@@ -31,20 +31,20 @@ namespace BralaNix
             { dia_env[2], SdCardContent.sd_content_dia_agri }
         };
         /// <summary>
-        /// Environment code expected at byte 12 of the dbdia.hex header; it mirrors
+        /// Environment code expected at byte 12 of the dbdia.hex header, from
         /// EnvironmentNumber.
         /// </summary>
         static Dictionary<string, int> dia_env_number = new Dictionary<string, int>()
         {
-            { dia_env[0], 1 },
-            { dia_env[1], 2 },
-            { dia_env[2], 7 }
+            { dia_env[0], (int)EnvironmentNumber.CAR },
+            { dia_env[1], (int)EnvironmentNumber.TRUCK },
+            { dia_env[2], (int)EnvironmentNumber.AGRI }
         };
 
         private bool version_readed;
         private UInt32 version_dia = 0;
         private UInt32 version_patch = 0;
-        private string environmnet = "";
+        private string environment = "";
         private string version_date = "";
         private List<string> languages = new List<string>();
 
@@ -84,7 +84,7 @@ namespace BralaNix
         {
             get
             {
-                return environmnet;
+                return environment;
             }
         }
         public override string[] LanguageList
@@ -101,12 +101,12 @@ namespace BralaNix
         public SdCardDiagnosis(string environment, string sd_root)
             : base(dia_env_content[environment], sd_root)
         {
-            environmnet = environment;
+            this.environment = environment;
         }
         public SdCardDiagnosis(string environment, string sd_root, string version_str)
             : base(dia_env_content[environment], sd_root)
         {
-            environmnet = environment;
+            this.environment = environment;
             string[] ver_str = version_str.Split(new char[] { '.', ' ' },StringSplitOptions.RemoveEmptyEntries);
             if (ver_str.Length >= 3)
             {
@@ -136,7 +136,7 @@ namespace BralaNix
         }
         public override int CompareVersion(string other_ver)
         {
-            return CompareVersion(new SdCardDiagnosis(environmnet ,SdRoot, other_ver));
+            return CompareVersion(new SdCardDiagnosis(environment ,SdRoot, other_ver));
         }
         public override int CompareVersion(SdCardContent other)
         {
