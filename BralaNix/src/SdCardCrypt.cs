@@ -63,21 +63,21 @@ namespace BralaNix
                                             1322822218u, 1537002063u, 2428436474u, 3329325298u };        
 
         /// <summary>
-        /// Substitutes the first lenght bytes in place, walking from the end; lenght must not
+        /// Substitutes the first length bytes in place, walking from the end; length must not
         /// exceed buffer.Length, and zero or negative leaves the buffer untouched.
         /// </summary>
-        public static void Crypt(ref byte[] buffer, int lenght)
+        public static void Crypt(ref byte[] buffer, int length)
         {
-            while (lenght-- > 0)
+            while (length-- > 0)
             {
-                buffer[lenght] = g_cryptTable[buffer[lenght]];
+                buffer[length] = g_cryptTable[buffer[length]];
             }
         }
-        public static void UnCrypt(ref byte[] buffer, int lenght)
+        public static void UnCrypt(ref byte[] buffer, int length)
         {
-            while (lenght-- > 0)
+            while (length-- > 0)
             {
-                buffer[lenght] = g_uncryptTable[buffer[lenght]];
+                buffer[length] = g_uncryptTable[buffer[length]];
             }
         }
 
@@ -85,18 +85,18 @@ namespace BralaNix
         /// XOR with 0xAA is its own inverse, so CryptDatabase and UnCryptDatabase do the same
         /// thing.
         /// </summary>
-        public static void CryptDatabase(ref byte[] buffer, int lenght)
+        public static void CryptDatabase(ref byte[] buffer, int length)
         {
-            while (lenght-- > 0)
+            while (length-- > 0)
             {
-                buffer[lenght] = (byte)(buffer[lenght] ^ 0xAA);
+                buffer[length] = (byte)(buffer[length] ^ 0xAA);
             }
         }
-        public static void UnCryptDatabase(ref byte[] buffer, int lenght)
+        public static void UnCryptDatabase(ref byte[] buffer, int length)
         {
-            while (lenght-- > 0)
+            while (length-- > 0)
             {
-                buffer[lenght] = (byte)(buffer[lenght] ^ 0xAA);
+                buffer[length] = (byte)(buffer[length] ^ 0xAA);
             }
         }
 
@@ -104,18 +104,18 @@ namespace BralaNix
         /// Position-dependent XOR keystream; because each byte only depends on its index, applying
         /// it twice restores the data.
         /// </summary>
-        public static void CryptDatabaseCommon(ref byte[] buffer, int lenght)
+        public static void CryptDatabaseCommon(ref byte[] buffer, int length)
         {
-            while (lenght-- > 0)
+            while (length-- > 0)
             {
-                int i = lenght % 32;
+                int i = length % 32;
                 // The shift d changes every 31 bytes while i repeats every 32, so the pattern does
                 // not realign each block, e.g. index 62 gives i = 30, d = 2.
-                int d = (lenght / 31) % 4;
+                int d = (length / 31) % 4;
                 // Shifts are applied to the 32-bit key before the cast, so only the low 8 bits of
                 // the shifted words survive.
                 byte tmp = (byte)((KDB2[i] >> d) ^ (KDB2[31 - i] >> (3 - d)));
-                buffer[lenght] = (byte)(buffer[lenght] ^ tmp);
+                buffer[length] = (byte)(buffer[length] ^ tmp);
             }
         }
 
@@ -123,36 +123,36 @@ namespace BralaNix
         /// Both steps are XORs, so the whole transform is an involution and order between them does
         /// not matter.
         /// </summary>
-        public static void CryptDatabase2(ref byte[] buffer, int lenght)
+        public static void CryptDatabase2(ref byte[] buffer, int length)
         {
-            CryptDatabaseCommon(ref buffer, lenght);
-            while (lenght-- > 0)
+            CryptDatabaseCommon(ref buffer, length);
+            while (length-- > 0)
             {
-                buffer[lenght] = (byte)(buffer[lenght] ^ 0xAA);
+                buffer[length] = (byte)(buffer[length] ^ 0xAA);
             }
         }
         /// <summary>
         /// Decrypting reuses CryptDatabase2 because the XOR layers undo themselves.
         /// </summary>
-        public static void UnCryptDatabase2(ref byte[] buffer, int lenght)
+        public static void UnCryptDatabase2(ref byte[] buffer, int length)
         {
-            CryptDatabase2(ref buffer, lenght);
+            CryptDatabase2(ref buffer, length);
         }
 
-        public static void CryptDbDia(ref byte[] buffer, int lenght)
+        public static void CryptDbDia(ref byte[] buffer, int length)
         {
-            CryptDatabaseCommon(ref buffer, lenght);
-            while (lenght-- > 0)
+            CryptDatabaseCommon(ref buffer, length);
+            while (length-- > 0)
             {
-                buffer[lenght] = (byte)(buffer[lenght] ^ 0xB2);
+                buffer[length] = (byte)(buffer[length] ^ 0xB2);
             }
         }
         /// <summary>
         /// Same self-inverse reasoning as UnCryptDatabase2, with 0xB2 as the final mask.
         /// </summary>
-        public static void UnCryptDbDia(ref byte[] buffer, int lenght)
+        public static void UnCryptDbDia(ref byte[] buffer, int length)
         {
-            CryptDbDia(ref buffer, lenght);
+            CryptDbDia(ref buffer, length);
         }
     }
 }
