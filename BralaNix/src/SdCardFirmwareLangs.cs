@@ -8,7 +8,7 @@ namespace BralaNix {
     private readonly SdCardFirmware _SdCardFirmware;
     
     public SdCardFirmwareLangs(string sd_root, SdCardManager.PRODUCT_TYPE product_type) : 
-        base(((product_type == SdCardManager.PRODUCT_TYPE.KONFORT_744) ? SdCardContent.sd_content_fw744 : SdCardContent.sd_content_fw), sd_root) {
+        base((product_type == SdCardManager.PRODUCT_TYPE.KONFORT_744) ? SdCardContent.sd_content_fw744 : SdCardContent.sd_content_fw, sd_root) {
       this._SdCardFirmware = new SdCardFirmware(sd_root, product_type);
     }
     
@@ -31,22 +31,22 @@ namespace BralaNix {
     }
     
     /// <summary>
-    /// Returns 1 when this version is lower and -1 when it is higher, which is the opposite sign of
+    /// Returns -1 when this version is lower and 1 when it is higher, the same sign as
     /// the other content types; unparsable values count as 0.
     /// </summary>
     public override int CompareVersion(string ver) {
       long v1;
-      if ((long.TryParse(ver, out v1) == false)) {
+      if (!long.TryParse(ver, out v1)) {
         v1 = 0;
       }
       long v2;
-      if ((long.TryParse(this.VersionStr, out v2) == false)) {
+      if (!long.TryParse(this.VersionStr, out v2)) {
         v2 = 0;
       }
-      if ((v1 == v2)) {
+      if (v1 == v2) {
         return 0;
       }
-      if ((v1 > v2)) {
+      if (v1 > v2) {
         return -1;
       }
       return 1;
