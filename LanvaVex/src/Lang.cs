@@ -26,10 +26,10 @@ namespace LanvaVex
         public static List<string> GetSupportedLangs()
         {
             // Get list of supported languages
-            CultureInfo[] cisossible = CultureInfo.GetCultures(CultureTypes.AllCultures);
+            CultureInfo[] cisPossible = CultureInfo.GetCultures(CultureTypes.AllCultures);
             List<string> SupportedLanguages = new List<string>();
 
-            foreach (CultureInfo ciPossible in cisossible)
+            foreach (CultureInfo ciPossible in cisPossible)
             {
                 try
                 {

@@ -291,7 +291,7 @@ namespace LanvaVex
             {
                 try
                 {
-                    AnalizeXml(aValues[1], ConfigurationFactory.GetInstance().GetColorStr(type), type);
+                    AnalyzeXml(aValues[1], ConfigurationFactory.GetInstance().GetColorStr(type), type);
                 }
                 catch (Exception ex)
                 {
@@ -424,10 +424,10 @@ namespace LanvaVex
             return BitConverter.ToString(md5CSP.ComputeHash(buffer)).Replace("-", "").ToLower();
         }
 
-        private static string AnalizeXml(string xmlPath, string colorID, UpdateType updateType)
+        private static string AnalyzeXml(string xmlString, string colorID, UpdateType updateType)
         {
             XmlManager Mgr = new XmlManager();
-            Mgr.LoadXml(xmlPath);
+            Mgr.LoadXml(xmlString);
 
             webserviceResults wsvalues = new webserviceResults();
 
@@ -453,8 +453,7 @@ namespace LanvaVex
 
         private static WSUpdateInstruments.WSUpdateInstruments CreateWS()
         {
-            var ret = new WSUpdateInstruments.WSUpdateInstruments();
-            return ret;
+            return new WSUpdateInstruments.WSUpdateInstruments();
         }
     }
 }
